@@ -1,6 +1,6 @@
 namespace BookkeepingApp;
 
-public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector
+public partial class MainWindow : System.Windows.Window
 {
     private void TaxSystemSelectorChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
     {

@@ -13,7 +13,6 @@ using System.Windows.Documents;
 using System.Windows.Controls;
 using BookkeepingApp.Localization;
 using BookkeepingApp.Models;
-using BookkeepingApp.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

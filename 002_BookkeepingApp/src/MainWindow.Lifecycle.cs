@@ -66,7 +66,7 @@ public partial class MainWindow
                 Title,
                 MessageBoxButton.OK,
                 MessageBoxImage.Warning);
-            workspace = BookkeepingWorkspace.CreateBlank();
+            workspace = BookkeepingWorkspace.CreateSample();
         }
 
         _workspace = workspace;

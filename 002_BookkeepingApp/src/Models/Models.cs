@@ -376,7 +376,7 @@ public sealed class BookkeepingTransaction
     {
     }
 
-    public BookkeepingTransaction(DateTime date, string description, string category, decimal amount, bool reconciled)
+    public BookkeepingTransaction(DateTime date, string description, string category, decimal amount, bool reconciled = false)
     {
         Date = date;
         Description = description;
@@ -865,4 +865,256 @@ public sealed class InvoiceLineItem
 
     private void OnPropertyChanged([CallerMemberName] string propertyName = "") =>
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+}
+
+public sealed class AccountsPayableEntry
+    : INotifyPropertyChanged
+{
+    private string? _payableId;
+    private string _vendor = "";
+    private string _category = "";
+    private string _notes = "";
+    private DateTime _billDate = DateTime.Today;
+    private DateTime _dueDate = DateTime.Today;
+    private decimal _amount;
+    private bool _paid;
+    private DateTime? _paidDate;
+
+    public List<BookkeepingAttachment> Attachments { get; set; } = [];
+
+    public event PropertyChangedEventHandler? PropertyChanged;
+
+    public string? PayableId
+    {
+        get => _payableId;
+        set => SetField(ref _payableId, value);
+    }
+
+    public string Vendor
+    {
+        get => _vendor;
+        set => SetField(ref _vendor, value);
+    }
+
+    public string Category
+    {
+        get => _category;
+        set => SetField(ref _category, value?.Trim() ?? "");
+    }
+
+    public string Notes
+    {
+        get => _notes;
+        set => SetField(ref _notes, value);
+    }
+
+    public DateTime BillDate
+    {
+        get => _billDate;
+        set => SetField(ref _billDate, value);
+    }
+
+    public DateTime DueDate
+    {
+        get => _dueDate;
+        set => SetField(ref _dueDate, value);
+    }
+
+    public decimal Amount
+    {
+        get => _amount;
+        set => SetField(ref _amount, value);
+    }
+
+    public bool Paid
+    {
+        get => _paid;
+        set => SetField(ref _paid, value);
+    }
+
+    public DateTime? PaidDate
+    {
+        get => _paidDate;
+        set => SetField(ref _paidDate, value);
+    }
+
+    private void SetField<T>(ref T field, T value, [CallerMemberName] string propertyName = "")
+    {
+        if (EqualityComparer<T>.Default.Equals(field, value))
+        {
+            return;
+        }
+
+        field = value;
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+}
+
+public sealed class FixedAsset
+    : INotifyPropertyChanged
+{
+    private string _name = "";
+    private string _category = "";
+    private DateTime _purchaseDate = DateTime.Today;
+    private decimal _cost;
+    private int _usefulLifeYears = 5;
+
+    public List<BookkeepingAttachment> Attachments { get; set; } = [];
+
+    public event PropertyChangedEventHandler? PropertyChanged;
+
+    public string Name
+    {
+        get => _name;
+        set => SetField(ref _name, value);
+    }
+
+    public string Category
+    {
+        get => _category;
+        set => SetField(ref _category, value?.Trim() ?? "");
+    }
+
+    public DateTime PurchaseDate
+    {
+        get => _purchaseDate;
+        set => SetField(ref _purchaseDate, value);
+    }
+
+    public decimal Cost
+    {
+        get => _cost;
+        set => SetField(ref _cost, value);
+    }
+
+    public int UsefulLifeYears
+    {
+        get => _usefulLifeYears;
+        set => SetField(ref _usefulLifeYears, value);
+    }
+
+    /// <summary>
+    /// Straight line: cost spread evenly over the useful life; a life of zero or less depreciates
+    /// nothing rather than dividing by zero.
+    /// </summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public decimal AnnualDepreciation => UsefulLifeYears > 0 ? decimal.Round(Cost / UsefulLifeYears, 2) : 0;
+
+    /// <summary>
+    /// Counts the years elapsed from the purchase date to today, never below zero for a future
+    /// purchase and never above the cost once the life has run out.
+    /// </summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public decimal AccumulatedDepreciation
+    {
+        get
+        {
+            var years = Math.Max(0, (DateTime.Today - PurchaseDate.Date).Days) / 365m;
+            return Math.Min(Cost, decimal.Round(AnnualDepreciation * years, 2));
+        }
+    }
+
+    [System.Text.Json.Serialization.JsonIgnore]
+    public decimal BookValue => Cost - AccumulatedDepreciation;
+
+    private void SetField<T>(ref T field, T value, [CallerMemberName] string propertyName = "")
+    {
+        if (EqualityComparer<T>.Default.Equals(field, value))
+        {
+            return;
+        }
+
+        field = value;
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        // Every figure shown for an asset is derived from these three, so their grid cells must
+        // refresh together.
+        if (propertyName is nameof(Cost) or nameof(UsefulLifeYears) or nameof(PurchaseDate))
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(AnnualDepreciation)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(AccumulatedDepreciation)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(BookValue)));
+        }
+    }
+}
+
+public sealed class BankReconciliation
+{
+    public string Account { get; set; } = "";
+
+    public DateTime StatementDate { get; set; } = DateTime.Today;
+
+    public decimal BeginningBalance { get; set; }
+
+    public decimal EndingBalance { get; set; }
+
+    public decimal BankFees { get; set; }
+
+    public decimal InterestEarned { get; set; }
+
+    public decimal ClearedTotal { get; set; }
+
+    public List<string> ClearedTransactionKeys { get; set; } = [];
+
+    /// <summary>
+    /// Fees lower and interest raises the book side, since both appear on the statement before
+    /// they are entered in the books.
+    /// </summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public decimal AdjustedBookBalance => BeginningBalance + ClearedTotal - BankFees + InterestEarned;
+
+    [System.Text.Json.Serialization.JsonIgnore]
+    public decimal Difference => EndingBalance - AdjustedBookBalance;
+}
+
+public sealed class BookkeepingBackup
+{
+    public DateTime CreatedAt { get; set; } = DateTime.Now;
+
+    public BackupScope Scope { get; set; }
+
+    public string ActiveCompanyId { get; set; } = "";
+
+    public List<CompanyBook> Companies { get; set; } = [];
+
+    /// <summary>
+    /// A blank active id is allowed, since restoring then falls back to the first company.
+    /// </summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public bool IsValid => Companies.Count > 0 &&
+        (string.IsNullOrWhiteSpace(ActiveCompanyId) || Companies.Any(company => company.Id == ActiveCompanyId));
+}
+
+public enum TaxSystem
+{
+    UnitedStatesTax,
+    MexicoIva
+}
+
+public enum InvoiceStatus
+{
+    Draft,
+    Pending,
+    Paid,
+    Overdue
+}
+
+public enum InvoiceLineType
+{
+    Service,
+    Labor,
+    Item,
+    Goods,
+    Shipping
+}
+
+public enum CategoryType
+{
+    Income,
+    Expense
+}
+
+public enum BackupScope
+{
+    CurrentCompany,
+    AllCompanies
 }

@@ -34,3 +34,12 @@ public sealed record AdFeedResult(
     DateTimeOffset        RefreshedAt,
     bool                  IsLive,
     bool                  IsCached);
+
+public sealed class AdContentService : IDisposable
+{
+    public AdContentService() => throw new NotImplementedException();
+
+    public Task<AdFeedResult> LoadAdsAsync(CancellationToken cancellationToken) => throw new NotImplementedException();
+
+    public void Dispose() => throw new NotImplementedException();
+}
