@@ -183,7 +183,7 @@ public partial class MainWindow : System.Windows.Window
         else
         {
             // A full-year report is grouped by month; a single-month report is not.
-            PrintInvoiceReport(title, invoices, groupByMonth: month == 0, attachAccountingFiles: InvoiceReportAttachmentsCheckBox.IsChecked == true);
+            PrintInvoiceReport(title, invoices, includeMonthSeparators: month == 0, includeAttachments: InvoiceReportAttachmentsCheckBox.IsChecked == true);
         }
     }
 
@@ -224,7 +224,7 @@ public partial class MainWindow : System.Windows.Window
         var title = month == 0
             ? $"{ActiveCompany.Profile.BusinessName} - {_localization.T("AccountsPayableReports")} {year}"
             : $"{ActiveCompany.Profile.BusinessName} - {_localization.T("AccountsPayableReports")} {System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month)} {year}";
-        PrintAccountsPayableReport(title, bills, groupByMonth: month == 0, attachAccountingFiles: AccountsPayableReportAttachmentsCheckBox.IsChecked == true);
+        PrintAccountsPayableReport(title, bills, includeMonthSeparators: month == 0, includeAttachments: AccountsPayableReportAttachmentsCheckBox.IsChecked == true);
     }
 
     private void PrintGroupedAccountsPayableReportClicked(object sender, System.Windows.RoutedEventArgs e)

@@ -42,10 +42,10 @@ public partial class MainWindow : Window
     private static Table CreateReportTable(
         string[] headers,
         IEnumerable<string[]> rows,
-        IReadOnlyList<GridLength> widths)
+        params IReadOnlyList<GridLength> columnWidths)
     {
         var table = new Table { CellSpacing = 0, Margin = new Thickness(0, 0, 0, 10) };
-        foreach (var width in widths)
+        foreach (var width in columnWidths)
         {
             table.Columns.Add(new TableColumn { Width = width });
         }
@@ -76,7 +76,7 @@ public partial class MainWindow : Window
         string[] headers,
         IEnumerable<BookkeepingTransaction> transactions,
         bool includeMonthSeparators,
-        IReadOnlyList<GridLength> widths)
+        params IReadOnlyList<GridLength> widths)
     {
         var table = new Table { CellSpacing = 0, Margin = new Thickness(0, 0, 0, 10) };
         foreach (var width in widths)

@@ -31,7 +31,7 @@ public partial class MainWindow : Window
             bills
                 .GroupBy(bill => AccountsPayableGroupKey(bill, groupBy), StringComparer.CurrentCultureIgnoreCase)
                 .OrderBy(group => group.Key, StringComparer.CurrentCultureIgnoreCase)
-                .Select(group => (IReadOnlyList<string>)
+                .Select(group => (string[])
                 [
                     group.Key,
                     group.Count().ToString(CultureInfo.CurrentCulture),
@@ -197,9 +197,9 @@ public partial class MainWindow : Window
         var bills = ActiveCompany.AccountsPayableEntries.Where(bill => bill.DueDate.Date >= start.Date && bill.DueDate.Date <= end.Date).ToList();
         var title = $"{ActiveCompany.Profile.BusinessName} - {_localization.T("Reports")} {start:d} - {end:d}";
 
-        // Start and end are truncated to dates before being passed on. The statement pages are
+        // Start and end are truncated to dates before being passed on. The monthly totals are
         // always left out of this report.
-        PrintStandardReportDocument(title, transactions, invoices, bills, start.Date, end.Date, includeStatementPages: false, includeRegistersPages: true, includeAttachments: StandardReportAttachmentsCheckBox.IsChecked == true);
+        PrintStandardReportDocument(title, transactions, invoices, bills, start.Date, end.Date, includeMonthlyTotals: false, includeMonthSeparators: true, includeAttachments: StandardReportAttachmentsCheckBox.IsChecked == true);
     }
 
     private string[] YearGroupedReportHeaders()

@@ -315,6 +315,7 @@ public partial class MainWindow : Window
     internal ComboBoxItem ExportXeroItem = new();
     internal ComboBoxItem ExportFreshBooksItem = new();
     internal Button ExportDataButton = new();
+    internal Button ImportDataButton = new();
     /// <summary>
     /// The four report attachment check boxes send both Checked and Unchecked to
     /// ReportAttachmentsOptionChanged. The handler has to read IsChecked itself and tell the boxes
@@ -674,6 +675,7 @@ public partial class MainWindow : Window
         ExportFormatSelector.Items.Add(ExportXeroItem);
         ExportFormatSelector.Items.Add(ExportFreshBooksItem);
         ExportDataButton.Click += ExportDataClicked;
+        ImportDataButton.Click += ImportDataClicked;
         StandardReportAttachmentsCheckBox.Checked += ReportAttachmentsOptionChanged;
         StandardReportAttachmentsCheckBox.Unchecked += ReportAttachmentsOptionChanged;
 
@@ -730,5 +732,7 @@ public partial class MainWindow : Window
         OpenPrivacyButton.Click += OpenPrivacyPolicy;
         OpenAdDisclosureButton.Click += OpenAdDisclosurePolicy;
         OpenLegalCenterButton.Click += OpenLegalCenter;
+
+        BuildLayout();
     }
 }

@@ -26,7 +26,7 @@ public partial class MainWindow
             return;
         }
         ActiveCompany.BankReconciliations.Add(reconciliation);
-        await RefreshTotalsAndSaveAsync(refreshUi: true, refreshReports: true);
+        await RefreshTotalsAndSaveAsync(true, true);
         MessageBox.Show(_localization.T("ReconciliationSaved"), _localization.T("BankReconciliation"));
     }
 
@@ -34,14 +34,14 @@ public partial class MainWindow
     {
         foreach (var transaction in ReconciliationTransactions())
             transaction.Reconciled = true;
-        await RefreshTotalsAndSaveAsync(refreshUi: true, refreshReports: true);
+        await RefreshTotalsAndSaveAsync(true, true);
     }
 
     private async void ClearVisibleReconciliationClicked(object sender, RoutedEventArgs e)
     {
         foreach (var transaction in ReconciliationTransactions())
             transaction.Reconciled = false;
-        await RefreshTotalsAndSaveAsync(refreshUi: true, refreshReports: true);
+        await RefreshTotalsAndSaveAsync(true, true);
     }
 
     private async void PostBankAdjustmentsClicked(object sender, RoutedEventArgs e)
@@ -67,7 +67,7 @@ public partial class MainWindow
             ActiveCompany.Transactions.Add(new BookkeepingTransaction(date, _localization.T("InterestEarned"), _localization.T("InterestEarned"), interest, true));
             InterestEarnedBox.Text = "";
         }
-        await RefreshTotalsAndSaveAsync(refreshUi: true, refreshReports: true);
+        await RefreshTotalsAndSaveAsync(true, true);
     }
 
 }

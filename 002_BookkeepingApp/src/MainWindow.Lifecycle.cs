@@ -70,8 +70,25 @@ public partial class MainWindow
         }
 
         _workspace = workspace;
-        BindData();
-        await LoadAdContentAsync(adoptIfIncomplete: true);
+        // Locked books are not shown before the unlock, which speaks the active company's
+        // language; refusing it closes without a save, so nothing is written over the books.
+        ApplyActiveCompanyLanguageContext();
+        if (_workspace.Security.RequirePassword && _workspace.Security.HasPassword && !ShowUnlockDialog())
+        {
+            _canClose = true;
+            Close();
+            return;
+        }
+
+        // RefreshActiveCompanyUi binds the books and fills every label in their language.
+        RefreshActiveCompanyUi();
+        AttachColumnWidthPersistence();
+        // The offers load while the reminder is open; the task is stored first so a close in the
+        // meantime waits for it.
+        _adRefreshTimer.Start();
+        _adRefreshTask = LoadAdContentAsync(adoptIfIncomplete: true);
+        await ShowMonthlyBackupReminderIfDueAsync();
+        await _adRefreshTask;
     }
 
     private async void OnClosing(object? sender, CancelEventArgs e)
@@ -261,6 +278,9 @@ public partial class MainWindow
         _localization.ChangeLanguage(ActiveCompany.Profile.Language);
         ApplyCulture();
         SelectLanguage(ActiveCompany.Profile.Language);
+        // SaveCompanySettings writes the selector's currency back, so it must show this company's.
+        CurrencySelector.SelectedItem = CurrencySelector.Items.OfType<ComboBoxItem>()
+            .FirstOrDefault(item => string.Equals(item.Content as string, ActiveCompany.Profile.Currency, StringComparison.OrdinalIgnoreCase));
         RefreshTaxSystemSelector(ActiveCompany.Profile.TaxSystem);
         // Store rates as decimals but show a two-decimal percentage to the user.
         TaxRateBox.Text = $"{ActiveCompany.Profile.DefaultTaxRate:P2}";

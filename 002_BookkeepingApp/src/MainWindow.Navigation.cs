@@ -141,6 +141,7 @@ public partial class MainWindow
         DescriptionReportTypeItem.Content = _localization.T("TransactionsByDescription");
         CategoryReportTypeItem.Content = _localization.T("TransactionsByCategory");
         ExportDataButton.Content = IconLabel("export", "Export");
+        ImportDataButton.Content = IconLabel("import", "Import");
         ChartOfCategoriesTitle.Text = _localization.T("ChartOfCategories");
         AddCategoryButton.Content = IconLabel("+", "AddCategory");
         RemoveCategoryButton.Content = IconLabel("-", "RemoveCategory");

@@ -1001,16 +1001,24 @@ public sealed class FixedAsset
     public decimal AnnualDepreciation => UsefulLifeYears > 0 ? decimal.Round(Cost / UsefulLifeYears, 2) : 0;
 
     /// <summary>
-    /// Counts the years elapsed from the purchase date to today, never below zero for a future
-    /// purchase and never above the cost once the life has run out.
+    /// Accrues by whole months from the purchase date to today, so a year of use always equals
+    /// AnnualDepreciation whatever the leap days; never below zero for a future purchase and never
+    /// above the cost once the life has run out. It works from the cost rather than the rounded
+    /// annual figure, so the book value reaches exactly zero at the end of the life.
     /// </summary>
     [System.Text.Json.Serialization.JsonIgnore]
     public decimal AccumulatedDepreciation
     {
         get
         {
-            var years = Math.Max(0, (DateTime.Today - PurchaseDate.Date).Days) / 365m;
-            return Math.Min(Cost, decimal.Round(AnnualDepreciation * years, 2));
+            if (UsefulLifeYears <= 0)
+            {
+                return 0;
+            }
+
+            var today = DateTime.Today;
+            var months = (today.Year - PurchaseDate.Year) * 12 + today.Month - PurchaseDate.Month - (today.Day < PurchaseDate.Day ? 1 : 0);
+            return Math.Min(Cost, decimal.Round(Cost * Math.Max(0, months) / (UsefulLifeYears * 12m), 2));
         }
     }
 

@@ -4,5 +4,7 @@ namespace BookkeepingApp.Services;
 
 public static class ReportCalculator
 {
-    public static decimal CalculateAccountsReceivable(IEnumerable<Invoice> invoices) => throw new NotImplementedException();
+    // What customers still owe: every invoice not yet paid, tax included.
+    public static decimal CalculateAccountsReceivable(IEnumerable<Invoice> invoices) =>
+        invoices.Where(invoice => invoice.Status != InvoiceStatus.Paid).Sum(invoice => invoice.Total);
 }
