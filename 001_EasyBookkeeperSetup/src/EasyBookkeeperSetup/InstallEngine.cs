@@ -183,7 +183,7 @@ internal static class InstallEngine
         using var key = Registry.CurrentUser.CreateSubKey(Program.UninstallKeyPath);
         key.SetValue("DisplayName", "Easy Bookkeeper");
         key.SetValue("DisplayVersion", Program.Version);
-        key.SetValue("Publisher", "Fabrikam Tools");
+        key.SetValue("Publisher", Program.Publisher);
         key.SetValue("InstallLocation", installPath);
         key.SetValue("DisplayIcon", Path.Combine(installPath, "EasyBookkeeper.exe"));
         // Quoted so an install path with spaces is passed as a single argument.
@@ -206,7 +206,7 @@ internal static class InstallEngine
     private static void CreateShortcuts(string installPath, bool createDesktopShortcut)
     {
         var appPath = Path.Combine(installPath, "EasyBookkeeper.exe");
-        var startMenu = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "Programs", "Fabrikam Tools");
+        var startMenu = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "Programs", Program.Publisher);
         Directory.CreateDirectory(startMenu);
         CreateShortcut(Path.Combine(startMenu, "Easy Bookkeeper.lnk"), appPath, installPath);
         CreateShortcut(Path.Combine(startMenu, "Uninstall Easy Bookkeeper.lnk"), Path.Combine(installPath, "EasyBookkeeperSetup.exe"), installPath, "/uninstall");
@@ -219,7 +219,7 @@ internal static class InstallEngine
 
     private static void DeleteShortcuts()
     {
-        var startMenu = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "Programs", "Fabrikam Tools");
+        var startMenu = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "Programs", Program.Publisher);
         DeleteFile(Path.Combine(startMenu, "Easy Bookkeeper.lnk"));
         DeleteFile(Path.Combine(startMenu, "Uninstall Easy Bookkeeper.lnk"));
         DeleteFile(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "Easy Bookkeeper.lnk"));
@@ -230,7 +230,10 @@ internal static class InstallEngine
     private static void CreateShortcut(string shortcutPath, string targetPath, string workingDirectory, string arguments = "")
     {
         // Without Windows Script Host no shortcuts are created, and installation still carries on.
-        var shellType = Type.GetTypeFromProgID("WScript.Shell");
+        // Mono has none either, and throws where Windows returns null.
+        Type? shellType = null;
+        try { shellType = Type.GetTypeFromProgID("WScript.Shell"); }
+        catch (NotImplementedException) { }
         if (shellType is null)
         {
             return;

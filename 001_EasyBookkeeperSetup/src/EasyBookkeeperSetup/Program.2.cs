@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.IO.Compression;
 using System.Net.Http;
-using System.Text.Json;
 using System.Windows.Forms;
 using IOPath = System.IO.Path;
 using IOFile = System.IO.File;

@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
-using System.Text.Json;
 using System.Windows.Forms;
 using IOPath = System.IO.Path;
 using IOFile = System.IO.File;
