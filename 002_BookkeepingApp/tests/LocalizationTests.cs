@@ -22,8 +22,8 @@ public sealed class LocalizationTests
 
     /// <summary>
     /// Besides every literal key in the window's T(...) and IconLabel(..., "...") calls, the keys
-    /// the window builds from values: enum names, page titles with their subtitles and the restore
-    /// confirmations chosen by scope.
+    /// the window builds from values: enum names, page titles with their subtitles, the restore
+    /// confirmations chosen by scope, the accounting bases and the report group names.
     /// </summary>
     [Fact]
     public void Every_key_the_sources_use_has_english_and_spanish_text()
@@ -36,9 +36,10 @@ public sealed class LocalizationTests
             .SelectMany(match => match.Groups["key"].Captures.Select(capture => capture.Value))
             .Concat(Enum.GetNames<InvoiceStatus>())
             .Concat(Enum.GetNames<InvoiceLineType>())
+            .Concat(Enum.GetNames<TaxSystem>())
             .Concat(pages)
             .Concat(pages.Select(page => page + "Subtitle"))
-            .Concat(["ConfirmRestoreAllCompanies", "ConfirmRestoreCurrentCompany"])
+            .Concat(["ConfirmRestoreAllCompanies", "ConfirmRestoreCurrentCompany", "CashBasis", "AccrualBasis", "Customer", "Category", "Status", "Vendor"])
             .ToHashSet();
         var english = Strings(source, "en");
         var spanish = Strings(source, "es");
