@@ -170,9 +170,10 @@ public partial class MainWindow
         // the dialog showed.
         invoice.Subtotal = draft.Subtotal;
         AddCustomerChoice(invoice.Customer);
-        // A typed category may be new to this company, as after editing a transaction or a bill.
+        // A typed category may be new to this company, as after editing a transaction or a bill;
+        // an invoice is income, so a new one is typed Income.
         if (!string.IsNullOrWhiteSpace(invoice.Category))
-            ActiveCompany.EnsureCategory(invoice.Category);
+            EnsureCategory(invoice.Category, CategoryType.Income);
         return true;
     }
 

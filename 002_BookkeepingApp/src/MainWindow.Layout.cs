@@ -317,6 +317,9 @@ public partial class MainWindow
         BindTextColumn(PayableAmountColumn, "Amount", "0.00");
         PayablePaidColumn.Binding = new Binding("Paid");
         PayablePaidColumn.HeaderStyle = CreateGridHeaderStyle(HorizontalAlignment.Center);
+        // Ticking Paid mirrors the bill into the ledger, so the ledger views are rebound once the
+        // row is committed, as for the grids that InitializeComponent wires.
+        AccountsPayableGrid.RowEditEnding += GridRowEditEnding;
 
         BindTextColumn(InvoiceNumberColumn, "Number");
         BindChoiceColumn(InvoiceCustomerColumn, "Customer", nameof(CustomerChoices), ComboBox.TextProperty, isEditable: true);

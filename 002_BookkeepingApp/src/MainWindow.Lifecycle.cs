@@ -457,7 +457,7 @@ public partial class MainWindow
         string selected = InvoiceGroupFilterSelector.SelectedValue?.ToString() ?? "";
         // Blank categories and customers are grouped under a localized placeholder and names are
         // trimmed so spacing differences do not create extra groups; Status lists the editable
-        // statuses with the enum name as value and a localized label.
+        // statuses by their localized label, the key that InvoiceGroupKey gives the report.
         IEnumerable<Choice<string>> values = groupBy switch
         {
             "Category" => ActiveCompany.Invoices
@@ -466,7 +466,7 @@ public partial class MainWindow
                 .Distinct(StringComparer.CurrentCultureIgnoreCase)
                 .Order(StringComparer.CurrentCultureIgnoreCase)
                 .Select(value => new Choice<string>(value, value)),
-            "Status" => EditableInvoiceStatuses.Select(status => new Choice<string>(status.ToString(), _localization.T(status.ToString()))),
+            "Status" => EditableInvoiceStatuses.Select(status => _localization.T(status.ToString())).Select(label => new Choice<string>(label, label)),
             _ => ActiveCompany.Invoices
                 .Select(invoice => string.IsNullOrWhiteSpace(invoice.Customer)
                     ? _localization.T("NewCustomer") : invoice.Customer.Trim())

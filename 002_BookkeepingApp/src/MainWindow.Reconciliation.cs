@@ -6,14 +6,16 @@ namespace BookkeepingApp;
 public partial class MainWindow
 {
     /// <summary>
-    /// Everything in the books up to the statement date, oldest first. An empty picker counts as
-    /// today, as it does when the reconciliation is saved.
+    /// Everything in the books up to the statement date, oldest first, less what a saved
+    /// reconciliation already cleared: that is in the beginning balance carried forward. An empty
+    /// picker counts as today, as it does when the reconciliation is saved.
     /// </summary>
     private List<BookkeepingTransaction> ReconciliationTransactions()
     {
         var statementDate = (StatementDatePicker.SelectedDate ?? DateTime.Today).Date;
+        var clearedBefore = ActiveCompany.BankReconciliations.SelectMany(reconciliation => reconciliation.ClearedTransactionKeys).ToHashSet();
         return ActiveCompany.Transactions
-            .Where(transaction => transaction.Date.Date <= statementDate)
+            .Where(transaction => transaction.Date.Date <= statementDate && !clearedBefore.Contains(TransactionKey(transaction)))
             .OrderBy(transaction => transaction.Date)
             .ToList();
     }

@@ -58,8 +58,8 @@ public partial class MainWindow
     }
 
     /// <summary>
-    /// Grids without edit handlers change their rows directly (a payable's Paid box, a
-    /// transaction's category or amount), so the rows themselves report the edit.
+    /// Grids change their rows directly (a payable's Paid box, a transaction's category or
+    /// amount), some without edit handlers, so the rows themselves report the edit.
     /// </summary>
     private void SubscribeToCurrentRows()
     {

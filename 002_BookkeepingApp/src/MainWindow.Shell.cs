@@ -135,19 +135,19 @@ public partial class MainWindow
 
     private async Task RestoreBackupAsync(BookkeepingBackup backup, BackupScope scope)
     {
+        // The books go into the current workspace, which the closing save writes and which keeps
+        // the password and recovery settings.
         if (scope == BackupScope.AllCompanies)
         {
-            _workspace = new BookkeepingWorkspace
-            {
-                ActiveCompanyId = backup.ActiveCompanyId,
-                Companies = backup.Companies
-            };
+            _workspace.Companies = backup.Companies;
+            _workspace.ActiveCompanyId = backup.ActiveCompanyId;
         }
         else
         {
             var activeCompanyId = ActiveCompany.Id;
             var index = _workspace.Companies.FindIndex(company => company.Id == activeCompanyId);
-            var restored = backup.Companies.FirstOrDefault(company => company.Id == backup.ActiveCompanyId)
+            var restored = backup.Companies.FirstOrDefault(company => company.Id == activeCompanyId)
+                ?? backup.Companies.FirstOrDefault(company => company.Id == backup.ActiveCompanyId)
                 ?? backup.Companies[0];
             restored.Id = activeCompanyId;
             _workspace.Companies[index < 0 ? 0 : index] = restored;

@@ -41,6 +41,16 @@ public static class WindowsScannerService
                 return null;
             }
 
+            // The format id is only a request: a device that cannot give JPEG returns its own
+            // format (often BMP), which WIA's Convert filter turns into JPEG.
+            if (!string.Equals((string)((dynamic)image).FormatID, JpegFormatId, StringComparison.OrdinalIgnoreCase))
+            {
+                dynamic process = Activator.CreateInstance(Type.GetTypeFromProgID("WIA.ImageProcess", throwOnError: true)!)!;
+                process.Filters.Add(process.FilterInfos["Convert"].FilterID);
+                process.Filters[1].Properties["FormatID"].Value = JpegFormatId;
+                image = process.Apply(image);
+            }
+
             var path = Path.Combine(Path.GetTempPath(), $"EasyBookkeeperScan-{Guid.NewGuid():N}.jpg");
             ((dynamic)image).SaveFile(path);
             return path;
