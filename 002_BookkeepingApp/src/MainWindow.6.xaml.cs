@@ -250,8 +250,15 @@ public partial class MainWindow : Window
             return;
         }
 
-        await ExportSelectedFormatAsync(dialog.FileName, format);
-        _ = MessageBox.Show(_localization.T("ExportComplete"));
+        try
+        {
+            await ExportSelectedFormatAsync(dialog.FileName, format);
+            _ = MessageBox.Show(_localization.T("ExportComplete"));
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            _ = MessageBox.Show(_localization.T("ExportFailed") + ": " + ex.Message);
+        }
     }
 
     private async void ImportDataClicked(object sender, RoutedEventArgs e)

@@ -113,21 +113,23 @@ public partial class MainWindow : Window
         var rows = bills.OrderBy(bill => bill.DueDate).ToList();
         if (rows.Count == 0)
         {
-            rowGroup.Rows.Add(CreateInvoiceTableRow([string.Empty, string.Empty, string.Empty, string.Empty, string.Empty], isHeader: false));
+            rowGroup.Rows.Add(CreateInvoiceTableRow([string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty], isHeader: false));
         }
         else
         {
             // Zero is never a valid month, so the first bill always gets a separator. After that,
-            // a separator is added only when the month number changes. The year is not compared,
-            // so adjacent bills in the same month of different years share one separator.
+            // a separator is added only when the month or the year changes, so the same month of
+            // two years gets two separators.
             var currentMonth = 0;
+            var currentYear = 0;
             foreach (var bill in rows)
             {
                 // This relies on rows being sorted by due date, so each month's bills are
                 // contiguous.
-                if (includeMonthSeparators && bill.DueDate.Month != currentMonth)
+                if (includeMonthSeparators && (bill.DueDate.Month != currentMonth || bill.DueDate.Year != currentYear))
                 {
                     currentMonth = bill.DueDate.Month;
+                    currentYear = bill.DueDate.Year;
                     rowGroup.Rows.Add(CreateMonthSeparatorRow(CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(currentMonth), headers.Length));
                 }
 

@@ -230,15 +230,17 @@ public partial class MainWindow : Window
         catch (InvalidOperationException)
         {
         }
-        catch (IOException)
+        catch (IOException exception)
         {
+            MessageBox.Show($"{_localization.T("SaveFailed")}: {exception.Message}");
         }
-        catch (UnauthorizedAccessException)
+        catch (UnauthorizedAccessException exception)
         {
+            MessageBox.Show($"{_localization.T("SaveFailed")}: {exception.Message}");
         }
         finally
         {
-            // Released in finally so a swallowed exception or failed save never leaves later
+            // Released in finally so a caught exception or failed save never leaves later
             // refreshes waiting forever.
             _refreshGate.Release();
         }

@@ -118,10 +118,12 @@ public partial class MainWindow
         _lifetimeCancellation.Cancel();
         try
         {
-            if (_workspaceLoadTask is not null)
+            if (_workspaceLoadTask is not null && !(_workspaceLoadTask.IsFaulted && _hasPendingWorkspaceSave))
             {
                 // A load still running at close time must finish before the final save, otherwise
-                // the sample or blank workspace would be written over the stored books.
+                // the sample or blank workspace would be written over the stored books. A failed
+                // load rethrows here and skips the save, leaving the stored books as the load
+                // message promises, unless a change made in the blank books is still unsaved.
                 _workspace = await _workspaceLoadTask;
             }
             if (_adRefreshTask is not null)

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Windows;
 
 namespace BookkeepingApp;
 
@@ -54,6 +55,7 @@ public partial class MainWindow
             // The change stays pending, so the next queued save or the closing save writes it.
             _hasPendingWorkspaceSave = true;
             Trace.WriteLine($"Queued workspace save failed: {exception.Message}");
+            MessageBox.Show($"{_localization.T("SaveFailed")}: {exception.Message}");
         }
     }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using BookkeepingApp.Models;
 
 namespace BookkeepingApp.Tests;
@@ -46,20 +47,31 @@ public sealed class ModelTests
     [InlineData(0, "Debit", "-25", -25)]
     [InlineData(0, "Credit", "-40", 40)]
     [InlineData(0, "Credit", "1,234.50", 1234.50)]
+    [InlineData(0, "Credit", "12.50", 12.50)]
     [InlineData(10, "Debit", "abc", 10)]
     [InlineData(-10, "Debit", " ", 0)]
     [InlineData(-10, "Credit", "", -10)]
     public void Debit_and_credit_entries_set_the_signed_amount(decimal start, string column, string text, decimal expected)
     {
+        // A comma-decimal culture, where a typed dot must still read as the decimal mark.
+        var previousCulture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("es-ES");
         var transaction = new BookkeepingTransaction(DateTime.Today, "Entry", "Sales", start);
 
-        if (column == "Debit")
+        try
         {
-            transaction.DebitEntry = text;
+            if (column == "Debit")
+            {
+                transaction.DebitEntry = text;
+            }
+            else
+            {
+                transaction.CreditEntry = text;
+            }
         }
-        else
+        finally
         {
-            transaction.CreditEntry = text;
+            CultureInfo.CurrentCulture = previousCulture;
         }
 
         Assert.Equal(expected, transaction.Amount);

@@ -434,9 +434,10 @@ public sealed class BookkeepingTransaction
         get => Amount < 0 ? Amount.ToString("0.00", CultureInfo.CurrentCulture) : "";
         set
         {
-            // Parsing tries the current culture first and then invariant, so "1,234.50" is still
-            // accepted under a culture that uses comma decimals. Unparseable non-blank text leaves
-            // Amount unchanged.
+            // Parsing tries the current culture first, without thousands separators, and then
+            // invariant, so "12.50" and "1,234.50" are still read with a dot as the decimal mark
+            // under a culture that uses comma decimals. Unparseable non-blank text leaves Amount
+            // unchanged.
             if (TryParseMoney(value, out var amount))
             {
                 Amount = amount == 0 ? 0 : -Math.Abs(amount);
@@ -524,7 +525,7 @@ public sealed class BookkeepingTransaction
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 
     private static bool TryParseMoney(string? value, out decimal amount) =>
-        decimal.TryParse(value, NumberStyles.Currency, CultureInfo.CurrentCulture, out amount) ||
+        decimal.TryParse(value, NumberStyles.Currency & ~NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out amount) ||
         decimal.TryParse(value, NumberStyles.Currency, CultureInfo.InvariantCulture, out amount);
 }
 
