@@ -2,10 +2,6 @@ using System.Drawing;
 using System.IO.Compression;
 using System.Net.Http;
 using System.Windows.Forms;
-using IOPath = System.IO.Path;
-using IOFile = System.IO.File;
-using IODirectory = System.IO.Directory;
-using IOFileInfo = System.IO.FileInfo;
 
 namespace EasyBookkeeperSetup;
 

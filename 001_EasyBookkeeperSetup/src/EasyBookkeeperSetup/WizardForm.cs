@@ -5,10 +5,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Windows.Forms;
-using IOPath = System.IO.Path;
-using IOFile = System.IO.File;
-using IODirectory = System.IO.Directory;
-using IOFileInfo = System.IO.FileInfo;
 
 namespace EasyBookkeeperSetup;
 
@@ -346,8 +342,8 @@ internal abstract class WizardForm : Form
             return new Icon(embeddedStream);
         }
 
-        var fallbackPath = IOPath.Combine(AppContext.BaseDirectory, "easy-bookkeeper.ico");
+        var fallbackPath = Path.Combine(AppContext.BaseDirectory, "easy-bookkeeper.ico");
         // Null leaves the form with the default window icon instead of failing at startup.
-        return IOFile.Exists(fallbackPath) ? new Icon(fallbackPath) : null;
+        return File.Exists(fallbackPath) ? new Icon(fallbackPath) : null;
     }
 }
