@@ -12,7 +12,7 @@ public partial class MainWindow
     /// <summary>
     /// Places the controls InitializeComponent created, once each: the sidebar on the left and the
     /// page area with its title and the nine views, of which ShowPage keeps one visible. Every
-    /// view lists its controls in the order MainWindow.9 declares them.
+    /// view lists its controls in the order MainWindow.Controls declares them.
     /// </summary>
     private void BuildLayout()
     {
