@@ -6,7 +6,7 @@ public partial class MainWindow : System.Windows.Window
     {
         // The _isBinding guard keeps programmatic selector updates from writing back into the
         // profile and recomputing invoices; only user changes pass.
-        if (!_isBinding && ((System.Windows.Controls.Primitives.Selector)TaxSystemSelector).SelectedValue is BookkeepingApp.Models.TaxSystem taxSystem)
+        if (!_isBinding && TaxSystemSelector.SelectedValue is BookkeepingApp.Models.TaxSystem taxSystem)
         {
             ActiveCompany.Profile.TaxSystem = taxSystem;
             // Only MexicoIva gets 16%; every other tax system falls back to 8.25%, so adding a
@@ -21,7 +21,7 @@ public partial class MainWindow : System.Windows.Window
             // amounts reflect the new rate.
             ApplyCompanyTaxRateToInvoices();
             SyncInvoiceTransactions();
-            ((System.Windows.Data.CollectionView)((System.Windows.Controls.ItemsControl)InvoicesGrid).Items).Refresh();
+            InvoicesGrid.Items.Refresh();
             UpdateTaxLabels();
             // Report cards and metrics are refreshed last because they read the invoice figures
             // recalculated above.
@@ -172,7 +172,7 @@ public partial class MainWindow : System.Windows.Window
         var month = SelectedMonth(InvoiceReportsMonthSelector);
         // Invoices are selected by due date, not issue date, and sorted ascending; month 0 keeps
         // the whole year.
-        var invoices = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Where(ActiveCompany.Invoices, invoice => invoice.DueDate.Year == year && (month == 0 || invoice.DueDate.Month == month)), invoice => invoice.DueDate));
+        var invoices = ActiveCompany.Invoices.Where(invoice => invoice.DueDate.Year == year && (month == 0 || invoice.DueDate.Month == month)).OrderBy(invoice => invoice.DueDate).ToList();
         var title = month == 0
             ? $"{ActiveCompany.Profile.BusinessName} - {_localization.T("InvoiceReports")} {year}"
             : $"{ActiveCompany.Profile.BusinessName} - {_localization.T("InvoiceReports")} {System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month)} {year}";
@@ -191,15 +191,15 @@ public partial class MainWindow : System.Windows.Window
     {
         var year = SelectedYear(InvoiceReportsYearSelector);
         var month = SelectedMonth(InvoiceReportsMonthSelector);
-        var invoices = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Where(ActiveCompany.Invoices, invoice => invoice.DueDate.Year == year && (month == 0 || invoice.DueDate.Month == month)), invoice => invoice.DueDate));
+        var invoices = ActiveCompany.Invoices.Where(invoice => invoice.DueDate.Year == year && (month == 0 || invoice.DueDate.Month == month)).OrderBy(invoice => invoice.DueDate).ToList();
         // With no selected item or no Tag, grouping falls back to "Customer".
         var groupLabel = (InvoiceGroupBySelector.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag?.ToString() ?? "Customer";
-        var selectedFilter = ((System.Windows.Controls.Primitives.Selector)InvoiceGroupFilterSelector).SelectedValue?.ToString() ?? "";
+        var selectedFilter = InvoiceGroupFilterSelector.SelectedValue?.ToString() ?? "";
         // A blank filter means every group is printed; otherwise matching ignores case under the
         // current culture.
         if (!string.IsNullOrWhiteSpace(selectedFilter))
         {
-            invoices = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(invoices, invoice => string.Equals(InvoiceGroupKey(invoice, groupLabel), selectedFilter, System.StringComparison.CurrentCultureIgnoreCase)));
+            invoices = invoices.Where(invoice => string.Equals(InvoiceGroupKey(invoice, groupLabel), selectedFilter, System.StringComparison.CurrentCultureIgnoreCase)).ToList();
         }
 
         // In Invoices mode the filtered invoices are printed individually and the grouped title is
@@ -220,7 +220,7 @@ public partial class MainWindow : System.Windows.Window
     {
         var year = SelectedYear(AccountsPayableReportsYearSelector);
         var month = SelectedMonth(AccountsPayableReportsMonthSelector);
-        var bills = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Where(ActiveCompany.AccountsPayableEntries, bill => bill.DueDate.Year == year && (month == 0 || bill.DueDate.Month == month)), bill => bill.DueDate));
+        var bills = ActiveCompany.AccountsPayableEntries.Where(bill => bill.DueDate.Year == year && (month == 0 || bill.DueDate.Month == month)).OrderBy(bill => bill.DueDate).ToList();
         var title = month == 0
             ? $"{ActiveCompany.Profile.BusinessName} - {_localization.T("AccountsPayableReports")} {year}"
             : $"{ActiveCompany.Profile.BusinessName} - {_localization.T("AccountsPayableReports")} {System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month)} {year}";
@@ -232,10 +232,10 @@ public partial class MainWindow : System.Windows.Window
         var year = SelectedYear(AccountsPayableReportsYearSelector);
         var month = SelectedMonth(AccountsPayableReportsMonthSelector);
         var groupBy = SelectedAccountsPayableGroupBy();
-        var selectedFilter = ((System.Windows.Controls.Primitives.Selector)AccountsPayableGroupFilterSelector).SelectedValue?.ToString() ?? "";
+        var selectedFilter = AccountsPayableGroupFilterSelector.SelectedValue?.ToString() ?? "";
         // Bills are filtered by due-date period and then by group key, with a blank filter keeping
         // all, before sorting by due date.
-        var bills = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Where(System.Linq.Enumerable.Where(ActiveCompany.AccountsPayableEntries, bill => bill.DueDate.Year == year && (month == 0 || bill.DueDate.Month == month)), bill => string.IsNullOrWhiteSpace(selectedFilter) || string.Equals(AccountsPayableGroupKey(bill, groupBy), selectedFilter, System.StringComparison.CurrentCultureIgnoreCase)), bill => bill.DueDate));
+        var bills = ActiveCompany.AccountsPayableEntries.Where(bill => bill.DueDate.Year == year && (month == 0 || bill.DueDate.Month == month)).Where(bill => string.IsNullOrWhiteSpace(selectedFilter) || string.Equals(AccountsPayableGroupKey(bill, groupBy), selectedFilter, System.StringComparison.CurrentCultureIgnoreCase)).OrderBy(bill => bill.DueDate).ToList();
         var title = month == 0
             ? $"{ActiveCompany.Profile.BusinessName} - {_localization.T("AccountsPayableReports")} {year} - {_localization.T(groupBy)}"
             : $"{ActiveCompany.Profile.BusinessName} - {_localization.T("AccountsPayableReports")} {System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month)} {year} - {_localization.T(groupBy)}";
