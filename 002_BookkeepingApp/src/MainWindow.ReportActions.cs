@@ -1,17 +1,22 @@
+using BookkeepingApp.Models;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Controls;
+
 namespace BookkeepingApp;
 
-public partial class MainWindow : System.Windows.Window
+public partial class MainWindow : Window
 {
-    private void TaxSystemSelectorChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+    private void TaxSystemSelectorChanged(object sender, SelectionChangedEventArgs e)
     {
         // The _isBinding guard keeps programmatic selector updates from writing back into the
         // profile and recomputing invoices; only user changes pass.
-        if (!_isBinding && TaxSystemSelector.SelectedValue is BookkeepingApp.Models.TaxSystem taxSystem)
+        if (!_isBinding && TaxSystemSelector.SelectedValue is TaxSystem taxSystem)
         {
             ActiveCompany.Profile.TaxSystem = taxSystem;
             // Only MexicoIva gets 16%; every other tax system falls back to 8.25%, so adding a
             // system here means adding a branch.
-            ActiveCompany.Profile.DefaultTaxRate = taxSystem == BookkeepingApp.Models.TaxSystem.MexicoIva
+            ActiveCompany.Profile.DefaultTaxRate = taxSystem == TaxSystem.MexicoIva
                 ? 0.16m
                 : 0.0825m;
             // P2 formats the fraction as a percentage with two decimals, e.g. 0.0825 shows as
@@ -30,7 +35,7 @@ public partial class MainWindow : System.Windows.Window
         }
     }
 
-    private void ReportsYearChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+    private void ReportsYearChanged(object sender, SelectionChangedEventArgs e)
     {
         if (!_isBinding)
         {
@@ -38,7 +43,7 @@ public partial class MainWindow : System.Windows.Window
         }
     }
 
-    private void ReportsMonthChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+    private void ReportsMonthChanged(object sender, SelectionChangedEventArgs e)
     {
         if (!_isBinding)
         {
@@ -46,7 +51,7 @@ public partial class MainWindow : System.Windows.Window
         }
     }
 
-    private void AccountingBasisChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+    private void AccountingBasisChanged(object sender, SelectionChangedEventArgs e)
     {
         if (!_isBinding)
         {
@@ -55,7 +60,7 @@ public partial class MainWindow : System.Windows.Window
         }
     }
 
-    private void ReconciliationInputChanged(object sender, System.EventArgs e)
+    private void ReconciliationInputChanged(object sender, EventArgs e)
     {
         if (!_isBinding)
         {
@@ -63,7 +68,7 @@ public partial class MainWindow : System.Windows.Window
         }
     }
 
-    private void ReportTypeChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+    private void ReportTypeChanged(object sender, SelectionChangedEventArgs e)
     {
         if (!_isBinding)
         {
@@ -71,7 +76,7 @@ public partial class MainWindow : System.Windows.Window
         }
     }
 
-    private void InvoiceGroupByChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+    private void InvoiceGroupByChanged(object sender, SelectionChangedEventArgs e)
     {
         if (!_isBinding)
         {
@@ -79,7 +84,7 @@ public partial class MainWindow : System.Windows.Window
         }
     }
 
-    private void AccountsPayableGroupByChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+    private void AccountsPayableGroupByChanged(object sender, SelectionChangedEventArgs e)
     {
         if (!_isBinding)
         {
@@ -87,7 +92,7 @@ public partial class MainWindow : System.Windows.Window
         }
     }
 
-    private void InvoicePrintModeChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+    private void InvoicePrintModeChanged(object sender, SelectionChangedEventArgs e)
     {
         if (!_isBinding)
         {
@@ -95,7 +100,7 @@ public partial class MainWindow : System.Windows.Window
         }
     }
 
-    private void ReportAttachmentsOptionChanged(object sender, System.Windows.RoutedEventArgs e)
+    private void ReportAttachmentsOptionChanged(object sender, RoutedEventArgs e)
     {
         UpdateReportAttachmentRecommendations();
     }
@@ -113,17 +118,17 @@ public partial class MainWindow : System.Windows.Window
         // IsChecked is a nullable bool, so comparing with true treats the indeterminate state as
         // unchecked.
         StandardReportAttachmentsRecommendation.Visibility = StandardReportAttachmentsCheckBox.IsChecked == true
-            ? System.Windows.Visibility.Visible
-            : System.Windows.Visibility.Collapsed;
+            ? Visibility.Visible
+            : Visibility.Collapsed;
         InvoiceReportAttachmentsRecommendation.Visibility = InvoiceReportAttachmentsCheckBox.IsChecked == true
-            ? System.Windows.Visibility.Visible
-            : System.Windows.Visibility.Collapsed;
+            ? Visibility.Visible
+            : Visibility.Collapsed;
         AccountsPayableReportAttachmentsRecommendation.Visibility = AccountsPayableReportAttachmentsCheckBox.IsChecked == true
-            ? System.Windows.Visibility.Visible
-            : System.Windows.Visibility.Collapsed;
+            ? Visibility.Visible
+            : Visibility.Collapsed;
         GroupedReportAttachmentsRecommendation.Visibility = GroupedReportAttachmentsCheckBox.IsChecked == true
-            ? System.Windows.Visibility.Visible
-            : System.Windows.Visibility.Collapsed;
+            ? Visibility.Visible
+            : Visibility.Collapsed;
     }
 
     private void UpdateInvoicePrintModeControls()
@@ -136,11 +141,11 @@ public partial class MainWindow : System.Windows.Window
         }
 
         InvoiceReportsPdfRecommendation.Visibility = SelectedInvoicePrintMode() == "Invoices"
-            ? System.Windows.Visibility.Visible
-            : System.Windows.Visibility.Collapsed;
+            ? Visibility.Visible
+            : Visibility.Collapsed;
     }
 
-    private void PrintStandardReportClicked(object sender, System.Windows.RoutedEventArgs e)
+    private void PrintStandardReportClicked(object sender, RoutedEventArgs e)
     {
         var month = SelectedMonth(ReportsMonthSelector);
         var year = SelectedYear(ReportsYearSelector);
@@ -149,24 +154,24 @@ public partial class MainWindow : System.Windows.Window
         PrintReport(year, month == 0 ? null : month);
     }
 
-    private void PrintGroupedPeriodReportClicked(object sender, System.Windows.RoutedEventArgs e)
+    private void PrintGroupedPeriodReportClicked(object sender, RoutedEventArgs e)
     {
         var year = SelectedYear(GroupedReportsYearSelector);
         var month = SelectedMonth(GroupedReportsMonthSelector);
         if (month == 0)
         {
-            PrintSelectedReport(new System.DateTime(year, 1, 1), new System.DateTime(year, 12, 31), ReportPeriod.Year, year, null);
+            PrintSelectedReport(new DateTime(year, 1, 1), new DateTime(year, 12, 31), ReportPeriod.Year, year, null);
         }
         else
         {
-            var start = new System.DateTime(year, month, 1);
+            var start = new DateTime(year, month, 1);
             // The last day of the month is the first of the next month minus one day, e.g. start
             // 2024-02-01 gives 2024-02-29.
             PrintSelectedReport(start, start.AddMonths(1).AddDays(-1), ReportPeriod.Month, year, month);
         }
     }
 
-    private void PrintInvoicePeriodReportClicked(object sender, System.Windows.RoutedEventArgs e)
+    private void PrintInvoicePeriodReportClicked(object sender, RoutedEventArgs e)
     {
         var year = SelectedYear(InvoiceReportsYearSelector);
         var month = SelectedMonth(InvoiceReportsMonthSelector);
@@ -175,7 +180,7 @@ public partial class MainWindow : System.Windows.Window
         var invoices = ActiveCompany.Invoices.Where(invoice => invoice.DueDate.Year == year && (month == 0 || invoice.DueDate.Month == month)).OrderBy(invoice => invoice.DueDate).ToList();
         var title = month == 0
             ? $"{ActiveCompany.Profile.BusinessName} - {_localization.T("InvoiceReports")} {year}"
-            : $"{ActiveCompany.Profile.BusinessName} - {_localization.T("InvoiceReports")} {System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month)} {year}";
+            : $"{ActiveCompany.Profile.BusinessName} - {_localization.T("InvoiceReports")} {CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month)} {year}";
         if (SelectedInvoicePrintMode() == "Invoices")
         {
             PrintActualInvoices(invoices, InvoiceReportAttachmentsCheckBox.IsChecked == true);
@@ -187,19 +192,19 @@ public partial class MainWindow : System.Windows.Window
         }
     }
 
-    private void PrintGroupedInvoiceReportClicked(object sender, System.Windows.RoutedEventArgs e)
+    private void PrintGroupedInvoiceReportClicked(object sender, RoutedEventArgs e)
     {
         var year = SelectedYear(InvoiceReportsYearSelector);
         var month = SelectedMonth(InvoiceReportsMonthSelector);
         var invoices = ActiveCompany.Invoices.Where(invoice => invoice.DueDate.Year == year && (month == 0 || invoice.DueDate.Month == month)).OrderBy(invoice => invoice.DueDate).ToList();
         // With no selected item or no Tag, grouping falls back to "Customer".
-        var groupLabel = (InvoiceGroupBySelector.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag?.ToString() ?? "Customer";
+        var groupLabel = (InvoiceGroupBySelector.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "Customer";
         var selectedFilter = InvoiceGroupFilterSelector.SelectedValue?.ToString() ?? "";
         // A blank filter means every group is printed; otherwise matching ignores case under the
         // current culture.
         if (!string.IsNullOrWhiteSpace(selectedFilter))
         {
-            invoices = invoices.Where(invoice => string.Equals(InvoiceGroupKey(invoice, groupLabel), selectedFilter, System.StringComparison.CurrentCultureIgnoreCase)).ToList();
+            invoices = invoices.Where(invoice => string.Equals(InvoiceGroupKey(invoice, groupLabel), selectedFilter, StringComparison.CurrentCultureIgnoreCase)).ToList();
         }
 
         // In Invoices mode the filtered invoices are printed individually and the grouped title is
@@ -212,22 +217,22 @@ public partial class MainWindow : System.Windows.Window
 
         var title = month == 0
             ? $"{ActiveCompany.Profile.BusinessName} - {_localization.T("InvoiceReports")} {year} - {_localization.T(groupLabel)}"
-            : $"{ActiveCompany.Profile.BusinessName} - {_localization.T("InvoiceReports")} {System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month)} {year} - {_localization.T(groupLabel)}";
+            : $"{ActiveCompany.Profile.BusinessName} - {_localization.T("InvoiceReports")} {CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month)} {year} - {_localization.T(groupLabel)}";
         PrintGroupedInvoiceReport(title, invoices, groupLabel, InvoiceReportAttachmentsCheckBox.IsChecked == true);
     }
 
-    private void PrintAccountsPayablePeriodReportClicked(object sender, System.Windows.RoutedEventArgs e)
+    private void PrintAccountsPayablePeriodReportClicked(object sender, RoutedEventArgs e)
     {
         var year = SelectedYear(AccountsPayableReportsYearSelector);
         var month = SelectedMonth(AccountsPayableReportsMonthSelector);
         var bills = ActiveCompany.AccountsPayableEntries.Where(bill => bill.DueDate.Year == year && (month == 0 || bill.DueDate.Month == month)).OrderBy(bill => bill.DueDate).ToList();
         var title = month == 0
             ? $"{ActiveCompany.Profile.BusinessName} - {_localization.T("AccountsPayableReports")} {year}"
-            : $"{ActiveCompany.Profile.BusinessName} - {_localization.T("AccountsPayableReports")} {System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month)} {year}";
+            : $"{ActiveCompany.Profile.BusinessName} - {_localization.T("AccountsPayableReports")} {CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month)} {year}";
         PrintAccountsPayableReport(title, bills, includeMonthSeparators: month == 0, includeAttachments: AccountsPayableReportAttachmentsCheckBox.IsChecked == true);
     }
 
-    private void PrintGroupedAccountsPayableReportClicked(object sender, System.Windows.RoutedEventArgs e)
+    private void PrintGroupedAccountsPayableReportClicked(object sender, RoutedEventArgs e)
     {
         var year = SelectedYear(AccountsPayableReportsYearSelector);
         var month = SelectedMonth(AccountsPayableReportsMonthSelector);
@@ -235,21 +240,21 @@ public partial class MainWindow : System.Windows.Window
         var selectedFilter = AccountsPayableGroupFilterSelector.SelectedValue?.ToString() ?? "";
         // Bills are filtered by due-date period and then by group key, with a blank filter keeping
         // all, before sorting by due date.
-        var bills = ActiveCompany.AccountsPayableEntries.Where(bill => bill.DueDate.Year == year && (month == 0 || bill.DueDate.Month == month)).Where(bill => string.IsNullOrWhiteSpace(selectedFilter) || string.Equals(AccountsPayableGroupKey(bill, groupBy), selectedFilter, System.StringComparison.CurrentCultureIgnoreCase)).OrderBy(bill => bill.DueDate).ToList();
+        var bills = ActiveCompany.AccountsPayableEntries.Where(bill => bill.DueDate.Year == year && (month == 0 || bill.DueDate.Month == month)).Where(bill => string.IsNullOrWhiteSpace(selectedFilter) || string.Equals(AccountsPayableGroupKey(bill, groupBy), selectedFilter, StringComparison.CurrentCultureIgnoreCase)).OrderBy(bill => bill.DueDate).ToList();
         var title = month == 0
             ? $"{ActiveCompany.Profile.BusinessName} - {_localization.T("AccountsPayableReports")} {year} - {_localization.T(groupBy)}"
-            : $"{ActiveCompany.Profile.BusinessName} - {_localization.T("AccountsPayableReports")} {System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month)} {year} - {_localization.T(groupBy)}";
+            : $"{ActiveCompany.Profile.BusinessName} - {_localization.T("AccountsPayableReports")} {CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month)} {year} - {_localization.T(groupBy)}";
         PrintGroupedAccountsPayableReport(title, bills, groupBy, AccountsPayableReportAttachmentsCheckBox.IsChecked == true);
     }
 
-    private void PrintDateRangeReportClicked(object sender, System.Windows.RoutedEventArgs e)
+    private void PrintDateRangeReportClicked(object sender, RoutedEventArgs e)
     {
         var start = ReportStartDatePicker.SelectedDate;
         var end = ReportEndDatePicker.SelectedDate;
         // Both dates are required; the user is told and nothing is printed if either is missing.
         if (!start.HasValue || !end.HasValue)
         {
-            System.Windows.MessageBox.Show(_localization.T("SelectDateRangeToPrint"), _localization.T("DateRange"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+            MessageBox.Show(_localization.T("SelectDateRangeToPrint"), _localization.T("DateRange"), MessageBoxButton.OK, MessageBoxImage.Information);
             return;
         }
 
