@@ -211,12 +211,12 @@ public partial class MainWindow : Window
                 Orientation = Orientation.Horizontal,
                 Children =
                 {
-                    new System.Windows.Controls.Image
+                    new Image
                     {
                         Source = logoImage,
                         Width = 82,
                         Height = 82,
-                        Stretch = System.Windows.Media.Stretch.Uniform,
+                        Stretch = Stretch.Uniform,
                         Margin = new Thickness(0, 0, 14, 0)
                     },
                     new TextBlock

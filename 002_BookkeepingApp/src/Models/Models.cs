@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json.Serialization;
 
 namespace BookkeepingApp.Models;
 
@@ -239,13 +240,13 @@ public sealed class SecurityProfile
 
     public string UsbKeyHash { get; set; } = "";
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public bool HasPassword => !string.IsNullOrWhiteSpace(PasswordHash) && !string.IsNullOrWhiteSpace(PasswordSalt);
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public bool HasRecoveryQuestion => !string.IsNullOrWhiteSpace(RecoveryAnswerHash) && !string.IsNullOrWhiteSpace(RecoveryAnswerSalt);
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public bool HasUsbKey => !string.IsNullOrWhiteSpace(UsbKeyHash) && !string.IsNullOrWhiteSpace(UsbKeySalt);
 
     public void SetPassword(string password)
@@ -413,7 +414,7 @@ public sealed class BookkeepingTransaction
         set => SetField(ref _amount, value);
     }
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public decimal? Debit
     {
         // Debits are held as negative Amount values and shown with their sign, for example -25.00.
@@ -428,7 +429,7 @@ public sealed class BookkeepingTransaction
         }
     }
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public string DebitEntry
     {
         get => Amount < 0 ? Amount.ToString("0.00", CultureInfo.CurrentCulture) : "";
@@ -449,7 +450,7 @@ public sealed class BookkeepingTransaction
         }
     }
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public decimal? Credit
     {
         get => Amount > 0 ? Amount : null;
@@ -463,7 +464,7 @@ public sealed class BookkeepingTransaction
         }
     }
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public string CreditEntry
     {
         get => Amount > 0 ? Amount.ToString("0.00", CultureInfo.CurrentCulture) : "";
@@ -726,15 +727,15 @@ public sealed class Invoice
     /// the whole Subtotal. Example: Goods 100 plus Services 50 at 0.0825 gives a taxable 100, tax
     /// 8.25 and a total of 158.25.
     /// </summary>
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public decimal TaxableSubtotal => TaxSystem != TaxSystem.UnitedStatesTax
         ? Subtotal
         : LineItems.Where(lineItem => lineItem.IsTaxableForUnitedStatesTax).Sum(lineItem => lineItem.Amount);
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public decimal TaxAmount => decimal.Round(TaxableSubtotal * TaxRate, 2);
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public decimal Total
     {
         get => Subtotal + TaxAmount;
@@ -844,10 +845,10 @@ public sealed class InvoiceLineItem
         }
     }
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public decimal Amount => Quantity * UnitPrice;
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public bool IsTaxableForUnitedStatesTax => LineType is
         InvoiceLineType.Goods or
         InvoiceLineType.Shipping;
@@ -998,7 +999,7 @@ public sealed class FixedAsset
     /// Straight line: cost spread evenly over the useful life; a life of zero or less depreciates
     /// nothing rather than dividing by zero.
     /// </summary>
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public decimal AnnualDepreciation => UsefulLifeYears > 0 ? decimal.Round(Cost / UsefulLifeYears, 2) : 0;
 
     /// <summary>
@@ -1007,7 +1008,7 @@ public sealed class FixedAsset
     /// above the cost once the life has run out. It works from the cost rather than the rounded
     /// annual figure, so the book value reaches exactly zero at the end of the life.
     /// </summary>
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public decimal AccumulatedDepreciation
     {
         get
@@ -1023,7 +1024,7 @@ public sealed class FixedAsset
         }
     }
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public decimal BookValue => Cost - AccumulatedDepreciation;
 
     private void SetField<T>(ref T field, T value, [CallerMemberName] string propertyName = "")
@@ -1068,10 +1069,10 @@ public sealed class BankReconciliation
     /// Fees lower and interest raises the book side, since both appear on the statement before
     /// they are entered in the books.
     /// </summary>
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public decimal AdjustedBookBalance => BeginningBalance + ClearedTotal - BankFees + InterestEarned;
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public decimal Difference => EndingBalance - AdjustedBookBalance;
 }
 
@@ -1088,7 +1089,7 @@ public sealed class BookkeepingBackup
     /// <summary>
     /// A blank active id is allowed, since restoring then falls back to the first company.
     /// </summary>
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public bool IsValid => Companies.Count > 0 &&
         (string.IsNullOrWhiteSpace(ActiveCompanyId) || Companies.Any(company => company.Id == ActiveCompanyId));
 }
