@@ -37,13 +37,7 @@ public partial class MainWindow
             intervalBox = new ComboBox
             {
                 MinWidth = 220,
-                ItemsSource = new[]
-                {
-                    new Choice<RecurrenceInterval>(RecurrenceInterval.OneTime, _localization.T("OneTimeTransaction")),
-                    new Choice<RecurrenceInterval>(RecurrenceInterval.Weekly, _localization.T("WeeklyTransaction")),
-                    new Choice<RecurrenceInterval>(RecurrenceInterval.Monthly, _localization.T("MonthlyTransaction")),
-                    new Choice<RecurrenceInterval>(RecurrenceInterval.Yearly, _localization.T("YearlyTransaction"))
-                },
+                ItemsSource = RecurrenceIntervalChoices(),
                 DisplayMemberPath = nameof(Choice<RecurrenceInterval>.Label),
                 SelectedValuePath = nameof(Choice<RecurrenceInterval>.Value),
                 SelectedValue = initial.Interval
